@@ -36,11 +36,10 @@ namespace startupFace
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
                 // The entry method is found by reflection and called with no instance and no
-                // arguments. Its Boolean result is not used, so a false return still gives true
-                // here.
+                // arguments.
                 Boolean result = (Boolean)assembly.GetType("StartupUG.Program").GetMethod("StartupPP").Invoke(null, null);
 
-                return true;
+                return result;
             }
             catch (Exception)
             {
@@ -108,7 +107,7 @@ namespace startupFace
                                                          // Only machine-level Path entries whose last segment
                                                          // is privalio, in any case, are searched. The
                                                          // user-level Path is not read.
-                                                         return !String.IsNullOrEmpty(item) && item.ToUpper().EndsWith((@"\yanxiu").ToUpper());
+                                                         return !String.IsNullOrEmpty(item) && item.ToUpper().EndsWith((@"\PrivaLio").ToUpper());
                                                      })
                                                      .ToArray();
 
