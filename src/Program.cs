@@ -207,7 +207,10 @@ namespace startupFace
 
                     if (isHaveFile())
                     {
-                        startupFace.Program.Startup_external();
+                        if (!startupFace.Program.Startup_external())
+                        {
+                            MessageBox.Show("UG模具外挂模块DLL\\StartupUG.dll启动失败,请用安装包重新安装,或卸载.");
+                        }
 
                         return 0;
                     }
