@@ -94,12 +94,12 @@ namespace startupFace
                                                          return !String.IsNullOrEmpty(item);
                                                      })
                                                      .ToList()
-                                                     .Select(temp =>
+                                                     .Select(item =>
                                                      {
                                                          // A trailing backslash is trimmed so the suffix test
                                                          // still matches. For example, "C:\A\PRIVALIO\"
                                                          // becomes "C:\A\PRIVALIO".
-                                                         return temp.EndsWith(@"\") ? temp.Substring(0, temp.Length - 1) : temp;
+                                                         return item.EndsWith(@"\") ? item.Substring(0, item.Length - 1) : item;
                                                      })
                                                      .ToList()
                                                      .Where(item =>
@@ -163,19 +163,19 @@ namespace startupFace
                 }
                 // Walks up two levels from the base folder. A root or shallow base has no
                 // grandparent and gives false.
-                System.IO.DirectoryInfo di1 = di.Parent;
-                if (di1 == null)
+                System.IO.DirectoryInfo parent = di.Parent;
+                if (parent == null)
                 {
                     return false;
                 }
-                System.IO.DirectoryInfo di2 = di1.Parent;
-                if (di2 == null)
+                System.IO.DirectoryInfo grandparent = parent.Parent;
+                if (grandparent == null)
                 {
                     return false;
                 }
 
 
-                if (!String.IsNullOrEmpty(di2.Name) && (di2.Name + String.Empty).Trim().Equals("PrivaLio", StringComparison.OrdinalIgnoreCase))
+                if (!String.IsNullOrEmpty(grandparent.Name) && (grandparent.Name + String.Empty).Trim().Equals("PrivaLio", StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
