@@ -33,13 +33,11 @@ namespace startupFace
 
                 // The handler is added on every successful call, so repeated calls will show one
                 // message box per registration for a single unhandled exception.
-                AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+                AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
                 // The entry method is found by reflection and called with no instance and no
                 // arguments.
-                Boolean result = (Boolean)assembly.GetType("StartupUG.Program").GetMethod("StartupPP").Invoke(null, null);
-
-                return result;
+                return (Boolean)assembly.GetType("StartupUG.Program").GetMethod("StartupPP").Invoke(null, null);
             }
             catch (Exception)
             {
@@ -93,7 +91,6 @@ namespace startupFace
                                                      {
                                                          return !String.IsNullOrEmpty(item);
                                                      })
-                                                     .ToList()
                                                      .Select(item =>
                                                      {
                                                          // A trailing backslash is trimmed so the suffix test
@@ -101,7 +98,6 @@ namespace startupFace
                                                          // becomes "C:\A\PRIVALIO".
                                                          return item.EndsWith(@"\") ? item.Substring(0, item.Length - 1) : item;
                                                      })
-                                                     .ToList()
                                                      .Where(item =>
                                                      {
                                                          // Only machine-level Path entries whose last segment
